@@ -62,13 +62,15 @@ namespace ZipSiphon.Tests
         }
 
         [AvaloniaFact]
-        public void Extraction_unpacks_every_zip_beside_itself_and_a_rerun_overwrites()
+        public void Extraction_unpacks_every_readable_zip_beside_itself_and_a_rerun_overwrites()
         {
             var top = MakeZip("top.zip");
             var nested = MakeZip(Path.Combine("a", "b.zip"));
+            var locked = Directory.CreateDirectory(Path.Combine(_root, "locked"), UnixFileMode.None).FullName;
             var (_, viewModel) = OpenWindow(_root);
 
             var log = RunExtraction(viewModel);
+            File.SetUnixFileMode(locked, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
             Assert.Equal("content", File.ReadAllText(Path.Combine(_root, "top", "inner.txt")));
             Assert.Equal("content", File.ReadAllText(Path.Combine(_root, "a", "b", "inner.txt")));

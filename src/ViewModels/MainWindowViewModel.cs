@@ -16,7 +16,7 @@ namespace ZipSiphon.ViewModels
         {
             _window = window;
             BrowseCommand = new RelayCommand(async () => await BrowseFolder());
-            ExtractCommand = new RelayCommand(async () => await ExtractAllZips());
+            ExtractCommand = new AsyncRelayCommand(ExtractAllZips);
         }
 
         public IRelayCommand BrowseCommand { get; }
@@ -55,9 +55,9 @@ namespace ZipSiphon.ViewModels
             }
 
             AppendLog("Searching for ZIP files...");
-            // Searches all subfolders, and the list is taken up front, so folders created by
-            // extraction are not rescanned.
-            var zipFiles = Directory.GetFiles(RootFolder, "*.zip", SearchOption.AllDirectories);
+            // Searches all subfolders, skipping those it cannot read, and the list is taken up
+            // front, so folders created by extraction are not rescanned.
+            var zipFiles = Directory.GetFiles(RootFolder, "*.zip", new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 });
             AppendLog($"Found {zipFiles.Length} ZIP files.");
 
             foreach (var zipPath in zipFiles)
